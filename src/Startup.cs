@@ -3,6 +3,9 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.EntityFrameworkCore;
+using GALREVAN.BaseOrderService.Business;
+using GALREVAN.Framework.Logging;
 
 
 namespace GALREVAN.BaseOrder.Apis
@@ -22,11 +25,18 @@ namespace GALREVAN.BaseOrder.Apis
         {
             services.AddControllers();
             services.AddApiVersioning();
+            services.AddDbContext<BaseOrderDbContext>(options => options.UseSqlite(Configuration.GetConnectionString("BaseOrder")));
+            services.AddScoped<IOrderService, OrderService>();
+            services.AddScoped<IBaseOrderLineItemService, BaseOrderLineItemService>();
+            services.AddMediatR(config => config.RegisterServicesFromAssembly(typeof(Startup).Assembly));
+            services.AddSingleton<ILoggingService, LoggingService>();
         }
 
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
-        public void Configure(IApplicationBuilder app, IWebHostEnvironment env)
+        public void Configure(IApplicationBuilder app, IWebHostEnvironment env, BaseOrderDbContext db)
         {
+            db.Database.EnsureCreated();
+
             if (env.IsDevelopment())
             {
                 app.UseDeveloperExceptionPage();
