@@ -87,6 +87,7 @@ namespace GALREVAN.BaseOrder.Apis
                     throw new Exception("orderNotFound");
                 }
 
+                request.Id = id;
                 var updateModelArray = new BaseOrderLineItemPatchUpdateModel[] { request };
                 var result = await _baseOrderbaseOrderLineItemService.PatchUpdateAsync(appId, updateModelArray, actor.UserId);
 
