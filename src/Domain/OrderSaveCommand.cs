@@ -6,7 +6,6 @@ using GALREVAN.BaseOrderService.Business;
 using GALREVAN.BaseService.Entities.Enums;
 using GALREVAN.Framework.ApiUtils.Authentication;
 using MediatR;
-using Microsoft.EntityFrameworkCore;
 
 namespace GALREVAN.BaseOrder.Domain;
 
