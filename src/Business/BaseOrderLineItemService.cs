@@ -36,10 +36,12 @@ public class BaseOrderLineItemService : IBaseOrderLineItemService
 
     public async Task<List<OrderLineItem>> PatchUpdateAsync(Guid applicationId, IEnumerable<BaseOrderLineItemPatchUpdateModel> models, Guid userId)
     {
+        var ids = models.Select(m => m.Id).ToList();
+        var lineItems = await LineItems(applicationId).Where(l => ids.Contains(l.Id)).ToListAsync();
         var updated = new List<OrderLineItem>();
         foreach (var model in models)
         {
-            var lineItem = await FindAsync(applicationId, model.Id) ?? throw new Exception("lineItemNotFound");
+            var lineItem = lineItems.FirstOrDefault(l => l.Id == model.Id) ?? throw new Exception("lineItemNotFound");
             lineItem.Code = model.Code ?? lineItem.Code;
             lineItem.Quantity = model.Quantity ?? lineItem.Quantity;
             lineItem.Status = model.Status ?? lineItem.Status;
