@@ -25,7 +25,7 @@ namespace GALREVAN.BaseOrder.Apis
     [ApiController]
     public class BaseLineItemController : ApiControllerBase
     {
-        private readonly IBaseOrderLineItemService _baseOrderbaseOrderLineItemService;
+        private readonly IBaseOrderLineItemService _baseOrderLineItemService;
         private readonly ILoggingService _loggingService;
 
         public BaseLineItemController(
@@ -33,7 +33,7 @@ namespace GALREVAN.BaseOrder.Apis
             ILoggingService loggingService,
             ILogger<BaseOrderController> logger) : base(logger)
         {
-            _baseOrderbaseOrderLineItemService = baseOrderLineItemService;
+            _baseOrderLineItemService = baseOrderLineItemService;
             _loggingService = loggingService;
         }
 
@@ -66,7 +66,7 @@ namespace GALREVAN.BaseOrder.Apis
                 query.StatusObj = statusObj;
 
 
-            var response = await _baseOrderbaseOrderLineItemService.GetAllAsync(applicationId, query);
+            var response = await _baseOrderLineItemService.GetAllAsync(applicationId, query);
             return response;
 
         });
@@ -81,15 +81,15 @@ namespace GALREVAN.BaseOrder.Apis
             return await ExecuteFunction(async (actor, applicationId) =>
             {
                 var appId = applicationId ?? actor.ApplicationId;
-                var existingOrder = await _baseOrderbaseOrderLineItemService.FindAsync(appId, id);
-                if (existingOrder == null)
+                var existingLineItem = await _baseOrderLineItemService.FindAsync(appId, id);
+                if (existingLineItem == null)
                 {
                     throw new Exception("orderNotFound");
                 }
 
                 request.Id = id;
                 var updateModelArray = new BaseOrderLineItemPatchUpdateModel[] { request };
-                var result = await _baseOrderbaseOrderLineItemService.PatchUpdateAsync(appId, updateModelArray, actor.UserId);
+                var result = await _baseOrderLineItemService.PatchUpdateAsync(appId, updateModelArray, actor.UserId);
 
                 return result;
             });
@@ -101,7 +101,7 @@ namespace GALREVAN.BaseOrder.Apis
             await ExecuteFunction(async (actor, applicationId) =>
             {
                 var appId = applicationId ?? actor.ApplicationId;
-                var result = await _baseOrderbaseOrderLineItemService.PatchUpdateAsync(appId, request, actor.UserId);
+                var result = await _baseOrderLineItemService.PatchUpdateAsync(appId, request, actor.UserId);
                 return result;
             });
 
