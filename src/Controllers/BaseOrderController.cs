@@ -123,12 +123,12 @@ public class BaseOrderController : ApiControllerBase
         {
             var usedAppId = appId ?? user.ApplicationId;
 
-            var ordersPayments = await _orderService.GetOrderPaymentsAsync(
+            var orderPayments = await _orderService.GetOrderPaymentsAsync(
                 applicationId: usedAppId,
                 orderId: orderId,
                 orderFormId: orderFormId);
 
-            return ordersPayments;
+            return orderPayments;
         });
     }
 
@@ -139,17 +139,17 @@ public class BaseOrderController : ApiControllerBase
         [FromRoute] Guid orderFormId,
         [FromRoute] Guid id)
     {
-        return await ExecuteFunction(async (u, appId) =>
+        return await ExecuteFunction(async (user, appId) =>
         {
-            var usedAppId = appId ?? u.ApplicationId;
+            var usedAppId = appId ?? user.ApplicationId;
 
-            var orders = await _orderService.FindOrderPaymentAsync(
+            var payment = await _orderService.FindOrderPaymentAsync(
                  usedAppId,
                  orderId,
                  orderFormId,
                  id);
 
-            return orders;
+            return payment;
         });
     }
 
@@ -181,16 +181,14 @@ public class BaseOrderController : ApiControllerBase
     {
         return await ExecuteFunction(async (actor, applicationId) =>
         {
-            var usedAppId = applicationId ?? actor.ApplicationId;
-
             command.ApplicationId = applicationId ?? actor.ApplicationId;
             command.Actor = actor;
             command.OrderId = orderId;
             command.OrderFormId = orderFormId;
 
-            var orders = await _mediator.Send(command, cancellationToken);
+            var payment = await _mediator.Send(command, cancellationToken);
 
-            return orders;
+            return payment;
         });
     }
 
@@ -204,8 +202,6 @@ public class BaseOrderController : ApiControllerBase
     {
         return await ExecuteFunction(async (actor, applicationId) =>
         {
-            var usedAppId = applicationId ?? actor.ApplicationId;
-
             command.Id = id;
             command.ApplicationId = applicationId ?? actor.ApplicationId;
             command.Actor = actor;
@@ -233,9 +229,9 @@ public class BaseOrderController : ApiControllerBase
             command.OrderFormId = orderFormId;
             command.PaymentId = id;
 
-            var orders = await _mediator.Send(command, cancellationToken);
+            var payment = await _mediator.Send(command, cancellationToken);
 
-            return orders;
+            return payment;
         });
     }
 
@@ -270,9 +266,9 @@ public class BaseOrderController : ApiControllerBase
 
             model.PaymentId = id;
 
-            var orders = await _orderService.PatchUpdateOrderPaymentsByOrderAsync(usedAppId, orderId, new[] { model }, actor);
+            var payments = await _orderService.PatchUpdateOrderPaymentsByOrderAsync(usedAppId, orderId, new[] { model }, actor);
 
-            return orders;
+            return payments;
         });
     }
 
